@@ -1,5 +1,4 @@
 using AutoMapper;
-using LANBERO.Application.Web.UseCases.Clients.Queries.Get;
 using LANBERO.GenericDomain.Entities;
 using LANBERO.Shared.DTOs;
 using LANBERO.Shared.DTOs.Clients;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using FluentValidation;
 using LANBERO.Application.Common;
-using LANBERO.Application.Common.Configuration;
-using LANBERO.Domain.Helpers;
 using LANBERO.Domain.ValueObjects;
 using LANBERO.GenericDomain.Entities;
 using LANBERO.Shared.DTOs.Plans;

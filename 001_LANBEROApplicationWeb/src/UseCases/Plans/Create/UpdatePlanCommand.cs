@@ -1,9 +1,7 @@
 using FluentValidation;
 using LANBERO.Application.Common;
-using LANBERO.Application.Common.Configuration;
 using LANBERO.Application.Common.Exceptions;
 using LANBERO.Application.Common.Requests;
-using LANBERO.Domain.Helpers;
 using LANBERO.Domain.ValueObjects;
 using LANBERO.GenericDomain.Entities;
 using LANBERO.Shared.DTOs.Plans;

@@ -1,12 +1,8 @@
 using AutoMapper;
 using LANBERO.Application.Common;
-using LANBERO.Application.Common.Configuration;
 using LANBERO.Application.Common.Extensions;
 using LANBERO.Application.Common.Specifications;
-using LANBERO.Domain.Helpers;
 using LANBERO.GenericDomain.Entities;
-using LANBERO.Shared.Common;
-using LANBERO.Shared.DTOs.Accounts;
 using LANBERO.Shared.DTOs.Plans;
 
 namespace LANBERO.Application.Web.UseCases.Plans.Fetch

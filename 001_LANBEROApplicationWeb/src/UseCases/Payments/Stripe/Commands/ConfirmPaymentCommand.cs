@@ -10,6 +10,8 @@ using LANBERO.GenericDomain.Entities;
 using LANBERO.PresentationShared.Services;
 using LANBERO.Shared.DTOs.Stripe;
 using LANBERO.Shared.Enums;
+using Subscription = LANBERO.GenericDomain.Entities.Subscription;
+using Invoice = LANBERO.GenericDomain.Entities.Invoice;
 
 namespace LANBERO.Application.Web.UseCases.Payments.Stripe.Commands;
 

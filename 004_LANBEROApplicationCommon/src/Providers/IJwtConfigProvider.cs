@@ -1,0 +1,6 @@
+namespace LANBERO.Application.Common.Providers;
+
+public interface IJwtConfigProvider
+{
+    string GetSigningKey();
+}

@@ -1,0 +1,7 @@
+namespace LANBERO.Tests;
+
+public class BuildTests
+{
+    [Fact]
+    public void Placeholder() => Assert.True(true);
+}
