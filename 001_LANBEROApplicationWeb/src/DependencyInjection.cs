@@ -26,11 +26,12 @@ public static class DependencyInjection
         var eventMapper = new WebApplicationIntegrationEventMapper();
         services.AddSingleton<IIntegrationEventMapper>(eventMapper);
         services.AddValidatorsFromAssembly(Assembly.GetExecutingAssembly());
+        services.AddAutoMapper(_ => { }, Assembly.GetExecutingAssembly());
 
         var integrationType = typeof(IntegrationEventHandler<>);
         var assemblyTypes = Assembly.GetExecutingAssembly().GetTypes();
         //Register integration event handlers
-        foreach (var handlerType in assemblyTypes.Where(x => x.GetInterface(integrationType.Name.ToString()) != null))
+        foreach (var handlerType in assemblyTypes.Where(x => !x.IsAbstract && x.BaseType is { IsGenericType: true } && x.BaseType.GetGenericTypeDefinition() == integrationType))
         {
             services.AddTransient(handlerType);
         }
