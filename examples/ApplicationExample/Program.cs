@@ -29,7 +29,7 @@ public static class Program
     public static ServiceProvider Compose(IConfiguration configuration)
     {
         var services = new ServiceCollection();
-        services.AddLogging(builder => builder.AddFilter("Microsoft", LogLevel.Warning)
+        services.AddLogging(builder => builder.AddFilter("Microsoft", LogLevel.Error)
             .AddConsole(options => options.LogToStandardErrorThreshold = LogLevel.Trace));
         services.AddGlobalApplication();
         services.AddPersistenceWeb(configuration);

@@ -31,6 +31,7 @@ public class ConfirmPaymentCommand : IRequest
         protected override async Task HandleRequest(ConfirmPaymentCommand request, CancellationToken cancellationToken)
         {
             StripeConfiguration.ApiKey = appConfigService.GetValue("Stripe:ApiKey");
+            if (appConfigService.GetValue("Stripe:ApiBase") is { Length: > 0 } apiBase) StripeConfiguration.StripeClient = new StripeClient(StripeConfiguration.ApiKey, apiBase: apiBase);
             var spec = new GenericSpecification<Subscription>(x => x.Organisation.Id == request.OrgId
                                                                 && x.PlanHistoryRecords!.Any(x => x.PaymentSessionId == request.PaymentSession!.SessionId))
                                                             .AddIncludes(["Plan", "Plan.MonthlyPrice", "Organisation", "CurrentPlanHistory"]);
