@@ -1,7 +1,0 @@
-namespace LANBERO.Tests;
-
-public class BuildTests
-{
-    [Fact]
-    public void Placeholder() => Assert.True(true);
-}
