@@ -57,6 +57,8 @@ public class PlanTests
 
         var loaded = Assert.IsType<UserLimitFeature>(await app.Send(new GetPlanFeature { PlanId = pro.Id, FeatureId = 1 }));
         Assert.Equal(8, loaded.MaxUsers);
+        var free = (await app.Send(new GetDefaultPlan())).Id;
+        Assert.Equal(0, Assert.IsType<UserLimitFeature>(await app.Send(new GetPlanFeature { PlanId = free, FeatureId = 1 })).MaxUsers);
         var all = Assert.Single(await app.Send(new GetPlanFeatures { PlanId = pro.Id }));
         Assert.Equal(8, Assert.IsType<UserLimitFeature>(all).MaxUsers);
         Assert.Equal("8", Assert.Single((await app.Send(new GetPlanQuery { PlanId = pro.Id })).PlanFeatures).FeatureValue);

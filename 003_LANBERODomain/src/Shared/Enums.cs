@@ -14,7 +14,7 @@ public enum PaymentType { Card = 0, BankTransfer = 1 }
 public enum EventStatus { Pending = 0, Dispatched = 1 }
 
 /// <summary>
-/// An enumeration class: its values are the public static instances declared on T.
+/// An enumeration class: its values are the public static instances (fields or properties) declared on T.
 /// </summary>
 public abstract class CustomEnumeration(int id, string name)
 {
@@ -29,9 +29,12 @@ public abstract class CustomEnumeration(int id, string name)
     public static T FromDisplayName<T>(string displayName) where T : CustomEnumeration? =>
         GetAll<T>().FirstOrDefault(x => x!.Name == displayName) ?? throw new InvalidOperationException($"'{displayName}' is not a valid name in {typeof(T)}");
 
-    private static IEnumerable<T> GetAll<T>() =>
-        typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
-            .Select(f => f.GetValue(null)).OfType<T>();
+    private static IEnumerable<T> GetAll<T>()
+    {
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+        return typeof(T).GetFields(flags).Select(f => f.GetValue(null))
+            .Concat(typeof(T).GetProperties(flags).Select(p => p.GetValue(null))).OfType<T>();
+    }
 }
 
 public class UserRoleType : CustomEnumeration
@@ -50,7 +53,10 @@ public class UserRoleType : CustomEnumeration
 [JsonDerivedType(typeof(UserLimitFeature), "UserLimit")]
 public abstract class FeatureType(int id, string name) : CustomEnumeration(id, name), ICloneable
 {
-    public static readonly FeatureType UserLimit = new UserLimitFeature(1, "User Limit");
+    /// <summary>
+    /// A new instance each time, since callers load a plan's values into it.
+    /// </summary>
+    public static FeatureType UserLimit => new UserLimitFeature(1, "User Limit");
 
     public object Clone() => MemberwiseClone();
 
