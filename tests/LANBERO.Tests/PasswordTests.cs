@@ -32,7 +32,7 @@ public class PasswordTests
         Assert.True(await app.Send(new ResetPasswordCommand { EmailAddress = "ann@example.com" }));
         var link = LatestCode(app);
         Assert.Matches("^PXW[A-Z0-9]{9}$", link);
-        Assert.Contains(app.Emails(), e => e.Subject == "Password Reset" && e.Body.Contains("/reset-password/" + link));
+        Assert.Contains("/reset-password/" + link, Assert.Single(app.Emails(), e => e.Subject == "Password Reset").Body);
         var row = app.Db(c => c.Set<IntegrationOutBox>().Single(o => o.Type.EndsWith("ResetCodeGeneratedIntegrationEvent")));
         Assert.True(row.Completed);
         Assert.Equal(EventStatus.Dispatched, row.EventStatus);

@@ -34,6 +34,7 @@ public class SignupTests
         Assert.NotNull(subscription.CurrentPlanHistory);
 
         var emails = app.Emails();
+        Assert.Equal(2, emails.Count);
         Assert.Contains(emails, e => e.Subject == "Account Created" && e.To.Contains("ann@example.com")
             && e.Body.Contains("/activate-account/" + user.UserAccount.ActivationCode));
         Assert.Contains(emails, e => e.Subject == "Account OTP" && e.Body.Contains(user.UserAccount.OTPCode!));
