@@ -32,7 +32,8 @@ public class SubscriptionTests
         var (userId, orgId) = await app.SignUp();
         var id = LoadSubscription(app).Id;
 
-        Assert.Equal(("Free", true), ((await app.Send(new GetSubscriptionQuery { Id = id })).PlanName, (await app.Send(new GetSubscriptionQuery { Id = id })).RequiresSetup));
+        var subscription = await app.Send(new GetSubscriptionQuery { Id = id });
+        Assert.Equal(("Free", true), (subscription.PlanName, subscription.RequiresSetup));
         Assert.Equal(id, Assert.Single((await app.Send(new GetSubscriptionsQuery())).Items).Id);
         Assert.Equal(id, (await app.Send(new GetUserSubscriptionQuery { OrgId = orgId, UserId = userId })).Id);
         Assert.Empty((await app.Send(new GetSubscriptionInvoices { OrgId = orgId, UserId = userId })).Items);

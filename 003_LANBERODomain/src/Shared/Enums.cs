@@ -70,7 +70,7 @@ public abstract class FeatureType(int id, string name) : CustomEnumeration(id, n
 
     public IEnumerable<KeyValuePair<string, string>> GetKeyValuePairs() =>
         GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.CanWrite && p.DeclaringType != typeof(CustomEnumeration))
+            .Where(p => p.CanWrite)
             .Select(p => new KeyValuePair<string, string>(p.Name, Convert.ToString(p.GetValue(this), CultureInfo.InvariantCulture) ?? ""));
 
     public abstract PricingFeatureResponse GetDisplay(int id);
