@@ -83,9 +83,19 @@ public sealed class MongoTests : IDisposable
     {
         Assert.Same(UnitOfWork.GetRepository<Item>(), UnitOfWork.GetRepository<Item>());
         Assert.Throws<InvalidCastException>(() => UnitOfWork.GetRepository<BsonDocument>(nameof(Item)));
+        Assert.Equal(nameof(Item), scope.ServiceProvider.GetRequiredService<IMongoRepository<Item>>().GetCollection().CollectionNamespace.CollectionName);
 
         using var empty = new ServiceCollection().AddMongoPersistenceServices(server.ConnectionString, " ").BuildServiceProvider();
         Assert.Throws<ArgumentException>(() => empty.CreateScope().ServiceProvider.GetRequiredService<IMongoUnitOfWork>());
+    }
+
+    [Fact]
+    public async Task GetRepository_WithACollectionName_WorksOnThatCollection()
+    {
+        await UnitOfWork.GetRepository<Item>("archive").Insert(new Item { Name = "old pen" });
+
+        Assert.Equal("old pen", (await UnitOfWork.GetRepository<Item>("archive").Find(FilterDefinition<Item>.Empty)).Name);
+        Assert.Null(await UnitOfWork.GetRepository<Item>().Find(FilterDefinition<Item>.Empty));
     }
 
     public void Dispose()

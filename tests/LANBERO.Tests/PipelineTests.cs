@@ -39,6 +39,7 @@ public class PipelineTests
     [InlineData("2024-03-15", 15, BillingCycle.Monthly, "2024-04-15")]
     [InlineData("2024-01-31", 31, BillingCycle.Monthly, "2024-02-29")]
     [InlineData("2024-03-20", 15, BillingCycle.Annually, "2025-04-15")]
+    [InlineData("2026-12-13", 13, BillingCycle.Annually, "2027-12-13")]
     public void GetNextPaymentDate_RollsToTheRenewalDayAndClampsToTheMonth(string start, int day, BillingCycle cycle, string expected)
     {
         var next = DateTimeOffset.Parse(start + "T10:00:00Z").GetNextPaymentDate(day, cycle);

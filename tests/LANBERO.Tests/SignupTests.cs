@@ -101,6 +101,11 @@ public class SignupTests
         Assert.Equal("Free", histories[1].Plan.Name);
         Assert.Equal(histories[1].Id, app.Db(c => c.Set<Subscription>().Select(s => s.CurrentPlanHistory!.Id).Single()));
 
+        await app.Send(new SelectPlanCommand { OrgId = orgId, PlanId = free, Cycle = BillingCycle.Monthly });
+        await app.Send(new SelectPlanCommand { OrgId = orgId, PlanId = free, Cycle = BillingCycle.Monthly });
+        Assert.Equal(3, Histories().Length);
+        Assert.Equal(BillingCycle.Monthly, app.Db(c => c.Set<Subscription>().Single()).BillingCycle);
+
         var unknown = await Assert.ThrowsAsync<Exception>(() => app.Send(new SelectPlanCommand { OrgId = orgId, PlanId = Guid.NewGuid() }));
         Assert.Equal("Unknown plan", unknown.Message);
     }

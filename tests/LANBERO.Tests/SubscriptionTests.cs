@@ -1,4 +1,3 @@
-using LANBERO.Application.Web.Common.Extensions;
 using LANBERO.Application.Web.UseCases.PaymentConfigUseCase.Commands.AddConfig;
 using LANBERO.Application.Web.UseCases.PaymentConfigUseCase.Queries.GetDefault;
 using LANBERO.Application.Web.UseCases.PaymentConfiguration.Commands;
@@ -60,7 +59,16 @@ public class SubscriptionTests
         Assert.Equal(["Free", "Pro"], histories.Select(h => h.Plan.Name));
         Assert.NotNull(histories[0].EndDate);
         Assert.Null(histories[1].EndDate);
-        Assert.Equal("Pro", LoadSubscription(app).Plan.Name);
+        var subscription = LoadSubscription(app);
+        Assert.Equal(("Pro", histories[1].Id), (subscription.Plan.Name, subscription.CurrentPlanHistory!.Id));
+        Assert.Equal(10m, (await app.Send(new GetSubscriptionQuery { Id = subscription.Id })).SubscriptionFees);
+
+        var team = await app.Send(new AddPlanCommand { PlanName = "Team", PlanDescription = "Team", MonthlyCharge = 30, Currency = "USD", YearlyCharge = 300, YearlyCurrency = "USD" });
+        paymentRef = await app.Send(new AddPayment { Charge = 30, Currency = "USD", UserId = userId, PlanId = team.Id, IsPending = true, PaymentConfigId = configId });
+        Assert.Equal(paymentRef, await app.Send(new CompletePayment { PaymentRef = paymentRef }));
+        histories = app.Db(c => c.Set<PlanHistory>().Include(h => h.Plan).OrderBy(h => h.CreatedOn).ToList());
+        Assert.Equal([("Free", true), ("Pro", true), ("Team", false)], histories.Select(h => (h.Plan.Name, h.EndDate != null)));
+        Assert.Equal(histories[2].Id, LoadSubscription(app).CurrentPlanHistory!.Id);
         Assert.Null(await app.Send(new CompletePayment { PaymentRef = "PAYUNKNOWN" }));
     }
 
@@ -71,6 +79,7 @@ public class SubscriptionTests
         var (userId, orgId) = await app.SignUp();
         var pro = await app.Send(new AddPlanCommand { PlanName = "Pro", PlanDescription = "Pro", MonthlyCharge = 10, Currency = "USD", YearlyCharge = 100, YearlyCurrency = "USD" });
         var sessionId = await app.Send(new SelectPlanCommand { OrgId = orgId, PlanId = pro.Id, Cycle = BillingCycle.Monthly });
+        Assert.Equal(10m, (await app.Send(new GetSubscriptionQuery { Id = sessionId })).SubscriptionFees);
         var intent = "pi_" + Guid.NewGuid().ToString("N");
 
         var refused = await Assert.ThrowsAsync<Exception>(() => Confirm(app, orgId, userId, sessionId, intent));
@@ -84,7 +93,9 @@ public class SubscriptionTests
         var subscription = LoadSubscription(app);
         var history = subscription.CurrentPlanHistory!;
         Assert.False(subscription.RequiresSetup);
-        Assert.Equal(history.StartDate.GetNextPaymentDate(history.RenewalDay, history.BillingCycle), subscription.NextBillingDate);
+        var start = history.StartDate.UtcDateTime;
+        var nextMonth = new DateTime(start.Year, start.Month, 1).AddMonths(1);
+        Assert.Equal(nextMonth.AddDays(Math.Min(history.RenewalDay, DateTime.DaysInMonth(nextMonth.Year, nextMonth.Month)) - 1), subscription.NextBillingDate.DateTime);
         var invoice = app.Db(c => c.Set<Invoice>().Single());
         Assert.Equal((10m, "USD"), (invoice.Charge.Amount, invoice.Charge.Currency));
         Assert.NotNull(invoice.PaidOn);
@@ -116,7 +127,7 @@ public class SubscriptionTests
         Assert.Equal((gateway.Name, "pk_1", "sk_1", true), (stored.Name, stored.PublicKey, stored.SecretKey, stored.IsDefault));
 
         await app.Send(new CreatePaymentItem { Name = "Card payments", PaymentType = PaymentType.BankTransfer, PaymentConfig = new BasePayment { Name = "Bank" } });
-        var item = app.Db(c => c.Set<PaymentItem>().Single());
-        Assert.Equal(("Card payments", PaymentType.BankTransfer), (item.Name, item.PaymentType));
+        var item = app.Db(c => c.Set<PaymentItem>().Include(i => i.PaymentConfig).Single());
+        Assert.Equal(("Card payments", PaymentType.BankTransfer, "Bank"), (item.Name, item.PaymentType, item.PaymentConfig?.Name));
     }
 }

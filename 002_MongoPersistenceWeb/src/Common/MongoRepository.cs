@@ -10,13 +10,13 @@ namespace Mongo.Persistence.Web.Common
         private readonly IMongoDatabase database;
         private readonly IMongoCollection<T> _collection;
 
-        public MongoRepository(IMongoDatabase database)
+        public MongoRepository(IMongoDatabase database, string? collectionName = null)
         {
             this.database = database;
 
-            // The collection name is the type's simple name, with no namespace, so two types with
-            // the same name share one collection.
-            _collection = database.GetCollection<T>(typeof(T).Name);
+            // Without a collection name, the type's simple name, with no namespace, so two types
+            // with the same name share one collection.
+            _collection = database.GetCollection<T>(collectionName ?? typeof(T).Name);
         }
 
         public async Task<T> Find(FilterDefinition<T> filter)

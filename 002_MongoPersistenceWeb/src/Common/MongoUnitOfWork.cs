@@ -48,8 +48,7 @@ namespace Mongo.Persistence.Web.Common
 
             if (!_repositories.TryGetValue(collectionName, out var repository))
             {
-                // The repository picks its collection from T alone.
-                repository = new MongoRepository<T>(_database);
+                repository = new MongoRepository<T>(_database, collectionName);
                 _repositories.Add(collectionName, repository);
             }
             // Throws InvalidCastException if a repository of another type was cached under this

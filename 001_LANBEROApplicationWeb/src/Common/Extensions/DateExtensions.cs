@@ -14,9 +14,10 @@ public static class DateExtensions
                 nameof(renewalDay),
                 "Renewal day must be between 1 and 31");
 
-        // By default the day after startDate is the earliest candidate, so a start on the renewal
-        // day itself moves to the following period.
-        if (!includeStartDate)
+        // By default the day after startDate is the earliest candidate of a monthly cycle, so a
+        // start on the renewal day itself moves to the following month. An annual cycle's twelve
+        // months below already move it to the following year.
+        if (!includeStartDate && cycle != BillingCycle.Annually)
         {
             startDate = startDate.AddDays(1);
         }

@@ -29,9 +29,9 @@ public class CreatePaymentItem : IRequest
 
         protected override async Task HandleRequest(CreatePaymentItem request, CancellationToken cancellationToken)
         {
-            paymentMapper.Map(request.PaymentConfig);
+            var paymentConfig = paymentMapper.Map(request.PaymentConfig);
 
-            PaymentItem paymentItem = PaymentItem.Create(request.Name, request.PaymentType, null);
+            PaymentItem paymentItem = PaymentItem.Create(request.Name, request.PaymentType, paymentConfig);
 
             await repository.Add(paymentItem);
             await unitOfWork.For(Result.GetResult);

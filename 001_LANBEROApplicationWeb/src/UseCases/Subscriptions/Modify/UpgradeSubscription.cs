@@ -29,7 +29,7 @@ namespace LANBERO.Application.Web.UseCases.Subscriptions.Modify
 			{
 				var subscription = request.Payment.Subscription;
 
-				var oldPlan = await planHistoryRepository.SingleAsync(new GetCurrentPlanHistorySpecification(subscription.Id));
+				var oldPlan = await planHistoryRepository.FirstAsync(new GetCurrentPlanHistorySpecification(subscription.Id));
 				Guard.Against.Null(oldPlan);
 
 
@@ -47,6 +47,7 @@ namespace LANBERO.Application.Web.UseCases.Subscriptions.Modify
 					if (newPlan != null)
 					{
 						await planHistoryRepository.Add(newPlan);
+						subscription.SetActivePlanHistory(newPlan);
 					}
 				}
 

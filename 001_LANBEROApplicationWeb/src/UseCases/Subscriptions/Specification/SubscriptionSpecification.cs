@@ -20,6 +20,7 @@ namespace LANBERO.Application.Web.UseCases.Subscriptions.Specification
 		private void Include()
 		{
 			AddInclude(nameof(Subscription.Plan));
+			AddInclude(nameof(Subscription.CurrentPlanHistory));
 		}
 
 	}

@@ -120,6 +120,7 @@ public class SelectPlanCommand : IRequest<Guid>
             // the cycle.
             plan.SetModey( billingCycle == BillingCycle.Monthly ? subscription.Plan.MonthlyPrice : subscription.Plan.YearlyPrice);
             
+            subscription.SetBillingCycle(billingCycle);
             subscription.SetActivePlanHistory(plan);
 
             await unitOfWork.GetRepository<PlanHistory>().Add(plan);
