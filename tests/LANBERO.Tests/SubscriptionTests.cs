@@ -55,7 +55,8 @@ public class SubscriptionTests
         Assert.Equal(paymentRef, await app.Send(new CompletePayment { PaymentRef = paymentRef }));
 
         Assert.False(app.Db(c => c.Set<Payment>().Single()).IsPending);
-        var histories = app.Db(c => c.Set<PlanHistory>().Include(h => h.Plan).OrderBy(h => h.CreatedOn).ToList());
+        List<PlanHistory> Histories() => app.Db(c => c.Set<PlanHistory>().Include(h => h.Plan).OrderBy(h => h.CreatedOn).ToList());
+        var histories = Histories();
         Assert.Equal(["Free", "Pro"], histories.Select(h => h.Plan.Name));
         Assert.NotNull(histories[0].EndDate);
         Assert.Null(histories[1].EndDate);
@@ -66,7 +67,7 @@ public class SubscriptionTests
         var team = await app.Send(new AddPlanCommand { PlanName = "Team", PlanDescription = "Team", MonthlyCharge = 30, Currency = "USD", YearlyCharge = 300, YearlyCurrency = "USD" });
         paymentRef = await app.Send(new AddPayment { Charge = 30, Currency = "USD", UserId = userId, PlanId = team.Id, IsPending = true, PaymentConfigId = configId });
         Assert.Equal(paymentRef, await app.Send(new CompletePayment { PaymentRef = paymentRef }));
-        histories = app.Db(c => c.Set<PlanHistory>().Include(h => h.Plan).OrderBy(h => h.CreatedOn).ToList());
+        histories = Histories();
         Assert.Equal([("Free", true), ("Pro", true), ("Team", false)], histories.Select(h => (h.Plan.Name, h.EndDate != null)));
         Assert.Equal(histories[2].Id, LoadSubscription(app).CurrentPlanHistory!.Id);
         Assert.Null(await app.Send(new CompletePayment { PaymentRef = "PAYUNKNOWN" }));
