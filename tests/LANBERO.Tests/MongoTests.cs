@@ -73,9 +73,11 @@ public sealed class MongoTests : IDisposable
         using var session = await UnitOfWork.BeginTransactionAsync();
 
         await repository.Insert(new Item { Name = "lamp", Quantity = 1 }, session);
+        await repository.Insert(new Item { Name = "desk", Quantity = 5 }, null);
 
         Assert.NotNull(session.ServerSession.Id);
         Assert.Equal("lamp", (await repository.Find(Builders<Item>.Filter.Eq(x => x.Quantity, 1))).Name);
+        Assert.Equal("desk", (await repository.Find(Builders<Item>.Filter.Eq(x => x.Quantity, 5))).Name);
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using LANBERO.Application.Web.UseCases.Tenants.Queries;
 using LANBERO.GenericDomain.Entities;
 using LANBERO.Shared.DTOs.Tenants;
 using LANBERO.Shared.DTOs.Users;
+using Microsoft.EntityFrameworkCore;
 using ValidationException = LANBERO.Application.Common.Exceptions.ValidationException;
 
 namespace LANBERO.Tests;
@@ -27,6 +28,10 @@ public class OrganisationTests
         Assert.Empty((await app.Send(new GetClients { OrganisatonId = client.Id })).Items);
         Assert.NotNull(app.Db(c => c.Set<UserOrganisation>().Single(o => o.Id == client.Id)).ApiKey);
         await Assert.ThrowsAsync<NotFoundException>(() => app.Send(new GetClientQuery { ClientId = Guid.NewGuid() }));
+
+        app.Db(c => c.Set<OrganisationAdmin>().Where(a => a.Id == adminLink.Id).ExecuteDelete());
+        Assert.Equal(Guid.Empty, (await app.Send(new GetClientQuery { ClientId = client.Id })).ParentOrganisationAdminId);
+        Assert.Equal(Guid.Empty, Assert.Single((await app.Send(new GetClients { OrganisatonId = orgId })).Items).ParentOrganisationAdminId);
     }
 
     [Fact]

@@ -127,8 +127,8 @@ public class SubscriptionTests
         var stored = await app.Send(new GetDefaultConfigQuery());
         Assert.Equal((gateway.Name, "pk_1", "sk_1", true), (stored.Name, stored.PublicKey, stored.SecretKey, stored.IsDefault));
 
-        await app.Send(new CreatePaymentItem { Name = "Card payments", PaymentType = PaymentType.BankTransfer, PaymentConfig = new BasePayment { Name = "Bank" } });
+        await app.Send(new CreatePaymentItem { Name = "Card payments", PaymentType = PaymentType.BankTransfer, IsActive = true, AllowSelection = true, PaymentConfig = new BasePayment { Name = "Bank" } });
         var item = app.Db(c => c.Set<PaymentItem>().Include(i => i.PaymentConfig).Single());
-        Assert.Equal(("Card payments", PaymentType.BankTransfer, "Bank"), (item.Name, item.PaymentType, item.PaymentConfig?.Name));
+        Assert.Equal(("Card payments", PaymentType.BankTransfer, "Bank", true, true), (item.Name, item.PaymentType, item.PaymentConfig?.Name, item.IsActive, item.AllowSelection));
     }
 }

@@ -38,7 +38,10 @@ namespace Mongo.Persistence.Web.Common
         /// </summary>
         public async Task Insert(T entity, IClientSessionHandle? clientSessionHandle, CancellationToken cancellationToken = default)
         {
-            await _collection.InsertOneAsync(clientSessionHandle, entity, cancellationToken: cancellationToken);
+            if (clientSessionHandle == null)
+                await Insert(entity, cancellationToken);
+            else
+                await _collection.InsertOneAsync(clientSessionHandle, entity, cancellationToken: cancellationToken);
         }
 
         public async Task Insert(T entity, CancellationToken cancellationToken = default)

@@ -330,9 +330,11 @@ public class PaymentItem : BaseEntity
     public string? Name { get; private set; }
     public PaymentType PaymentType { get; private set; }
     public PaymentConfig? PaymentConfig { get; private set; }
+    public bool IsActive { get; private set; }
+    public bool AllowSelection { get; private set; }
 
-    public static PaymentItem Create(string? name, PaymentType paymentType, PaymentConfig? paymentConfig) =>
-        new() { Name = name, PaymentType = paymentType, PaymentConfig = paymentConfig };
+    public static PaymentItem Create(string? name, PaymentType paymentType, PaymentConfig? paymentConfig, bool isActive, bool allowSelection) =>
+        new() { Name = name, PaymentType = paymentType, PaymentConfig = paymentConfig, IsActive = isActive, AllowSelection = allowSelection };
 }
 
 public class Invoice : BaseEntity

@@ -12,7 +12,7 @@ public class ClientProfile : Profile
     {
         CreateMap<UserOrganisation, ClientDTO>()
             .ForMember(dest => dest.OrganisationName, y => y.MapFrom(src => src.Name))
-            .ForMember(dest => dest.ParentOrganisationAdminId, y => y.MapFrom(src => src.Admins.First().Id));
+            .ForMember(dest => dest.ParentOrganisationAdminId, y => y.MapFrom(src => src.Admins.Select(a => a.Id).FirstOrDefault()));
         CreateMap<Subscription, SubscriptionDTO>()
             .ForMember(d => d.SubscriptionFees, y => y.MapFrom(s => s.CurrentPlanHistory.Money.Amount))
             .ForMember(d => d.PlanName, y => y.MapFrom(s => s.Plan.Name))

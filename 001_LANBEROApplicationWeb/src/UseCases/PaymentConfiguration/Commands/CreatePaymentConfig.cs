@@ -31,7 +31,7 @@ public class CreatePaymentItem : IRequest
         {
             var paymentConfig = paymentMapper.Map(request.PaymentConfig);
 
-            PaymentItem paymentItem = PaymentItem.Create(request.Name, request.PaymentType, paymentConfig);
+            PaymentItem paymentItem = PaymentItem.Create(request.Name, request.PaymentType, paymentConfig, request.IsActive, request.AllowSelection);
 
             await repository.Add(paymentItem);
             await unitOfWork.For(Result.GetResult);

@@ -2,6 +2,7 @@ using System;
 using FluentValidation;
 using MediatR;
 using LANBERO.Application.Common;
+using LANBERO.Application.Common.Exceptions;
 using LANBERO.Application.Web.UseCases.Users.Specification;
 using LANBERO.GenericDomain.Entities;
 using LANBERO.Domain.ValueObjects;
@@ -41,6 +42,10 @@ public class AddPayment : IRequest<string>
             var userInfo = await userRepository.SingleAsync(new UserWithSubscriptionSpecification(x => x.Id == request.UserId));
             var planInfo = await planRepository.SingleAsync(request.PlanId);
             var paymentConfig = await paymentConfigRepository.SingleAsync(request.PaymentConfigId);
+            if (userInfo == null || planInfo == null || paymentConfig == null)
+            {
+                throw new NotFoundException();
+            }
 
             var amount = Money.Create(request.Charge, request.Currency).Value;
             var paymentRef = CodeGeneratorUtility.GetCode("PAY", 14, true, 4);

@@ -5,6 +5,7 @@ using LANBERO.Application.Common;
 using LANBERO.Application.Web.UseCases.Payments.Specification;
 using LANBERO.Domain.Guards;
 using LANBERO.Domain.ValueObjects;
+using Microsoft.Extensions.Logging;
 
 namespace LANBERO.Application.Web.UseCases.Payments.Modify;
 
@@ -16,10 +17,12 @@ public class CompletePayment : IRequest<string>
     {
         private readonly IUnitOfWork unitOfWork;
         private readonly IRepository<GenericDomain.Entities.Payment> repository;
+        private readonly ILogger<CompletePayment> logger;
 
-        public CompletePaymentHandler(IUnitOfWork unitOfWork)
+        public CompletePaymentHandler(IUnitOfWork unitOfWork, ILogger<CompletePayment> logger)
         {
             this.unitOfWork = unitOfWork;
+            this.logger = logger;
             this.repository = unitOfWork.GetRepository<GenericDomain.Entities.Payment>(false);
         }
 
@@ -50,7 +53,11 @@ public class CompletePayment : IRequest<string>
 
                 return commit.Value;
             }
-            catch { transaction.Rollback(); }
+            catch (Exception ex)
+            {
+                transaction.Rollback();
+                logger.LogError(ex, "Request {Name} failed: {Message}", nameof(CompletePayment), ex.Message);
+            }
 
             // Reached only after a rollback, so null tells the caller the payment was not
             // completed.
