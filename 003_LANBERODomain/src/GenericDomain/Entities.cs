@@ -269,7 +269,7 @@ public class PlanHistory : BaseEntity
         StartDate = startDate;
         Subscription = subscription;
         Plan = plan;
-        SetModey(money);
+        SetMoney(money);
         BillingCycle = billingCycle;
         PaymentSessionId = subscription.Id;
     }
@@ -284,7 +284,7 @@ public class PlanHistory : BaseEntity
     public Guid? PaymentSessionId { get; private set; }
 
     public void SetBillingCycle(BillingCycle billingCycle) => BillingCycle = billingCycle;
-    public void SetModey(Money money) => Money = Money.Create(money.Amount, money.Currency).Value;
+    public void SetMoney(Money money) => Money = Money.Create(money.Amount, money.Currency).Value;
     public void SetRenewalDay(int day) => RenewalDay = day;
     public void EndPlan() => EndDate = DateTimeOffset.UtcNow;
 }

@@ -24,7 +24,7 @@ namespace LANBERO.Application.Web.Mapping.Tenants
                 .ForMember(dest => dest.PlanName, y => y.MapFrom(src =>
                     src.Subscription.Plan.Name))
                 .ForMember(dest => dest.Admin, y => y.MapFrom(src =>
-                    GetAdmin2(src)))
+                    GetAdminUser(src)))
                 .ForMember(dest => dest.ExternalId, y => y.MapFrom(src =>
                     src.ExternalUserId))
                 .ForMember(dest => dest.CreatedOn, y => y.MapFrom(src =>
@@ -35,7 +35,7 @@ namespace LANBERO.Application.Web.Mapping.Tenants
         /// Returns the first admin's user entity and leaves AutoMapper to map it onto Admin.
         /// Returns null when the organisation has no admins.
         /// </summary>
-        private static User? GetAdmin2(UserOrganisation organisation)
+        private static User? GetAdminUser(UserOrganisation organisation)
         {
             if (organisation.Admins != null && organisation.Admins.Count > 0)
             {

@@ -25,13 +25,13 @@ public class GetClientQuery : IRequest<ClientDTO>
 
         protected override async Task<ClientDTO> HandleRequest(GetClientQuery request, CancellationToken cancellationToken)
         {
-            var user = await repository.SingleAsync(new GetClientsSpecification(x => x.Id == request.ClientId));
-            if(user == null)
+            var client = await repository.SingleAsync(new GetClientsSpecification(x => x.Id == request.ClientId));
+            if(client == null)
             {
                 throw new NotFoundException();
             }
 
-            return mapper.Map<ClientDTO>(user);
+            return mapper.Map<ClientDTO>(client);
         }
     }
 }

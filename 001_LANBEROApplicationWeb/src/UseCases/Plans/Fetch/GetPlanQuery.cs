@@ -22,10 +22,8 @@ namespace LANBERO.Application.Web.UseCases.Plans.Fetch
                 // An unknown PlanId yields whatever SingleAsync returns for no match, which is
                 // then passed to the mapper.
                 var plan = await repository.SingleAsync(specification);
-                
-                var menuItemDir = mapper.Map<PlanDTO>(plan);
 
-                return menuItemDir;
+                return mapper.Map<PlanDTO>(plan);
             }
         }
     }

@@ -85,10 +85,10 @@ public class GetPricingsQuery : IRequest<PaginatedList<PricingDTO>>
 
                 // The resolved type needs a constructor taking the row's Id and Name in that
                 // order.
-                var results = new object[] { featureItem.Id, featureItem.Name };
+                var constructorArguments = new object[] { featureItem.Id, featureItem.Name };
 
                 // Instances that are not FeatureType are dropped.
-                if ((Activator.CreateInstance(type, results) is FeatureType createdFeature))
+                if (Activator.CreateInstance(type, constructorArguments) is FeatureType createdFeature)
                 {
                     featureTypes.Add(createdFeature);
                 }

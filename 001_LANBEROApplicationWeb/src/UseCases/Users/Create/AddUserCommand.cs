@@ -42,40 +42,40 @@ namespace LANBERO.Application.Web.UseCases.Users.Create
 
             public async Task<Guid> Handle(AddUserCommand request, CancellationToken cancellationToken)
             {
-                var admin = await organisationRepository.SingleAsync(x => x.Admins.Any(x => x.Admin.Id == request.AdminUserId && x.Admin.Organisation.Id == request.OrgId)
+                var organisation = await organisationRepository.SingleAsync(x => x.Admins.Any(x => x.Admin.Id == request.AdminUserId && x.Admin.Organisation.Id == request.OrgId)
                 );
 
-                var m = new User(request.FirstName, request.LastName, EmailAddress.Create(request.Email).Value, admin);
+                var user = new User(request.FirstName, request.LastName, EmailAddress.Create(request.Email).Value, organisation);
 
                 if (request.Id.HasValue && request.Id != Guid.Empty)
-                    m.SetId(request.Id.Value);
+                    user.SetId(request.Id.Value);
 
                 var pwd = PasswordUtility.GetSecurePasswordCode();
                 var hashPwd = PasswordUtility.BCryptHashPassword(pwd);
                 var code = CodeGeneratorUtility.GetCode("REG");
 
                 var account = new UserAccount(code, hashPwd);
-                m.AddUserAccount(account);
+                user.AddUserAccount(account);
 
                 if (request.Roles != null)
                 {
-                    foreach (var x in request.Roles)
+                    foreach (var role in request.Roles)
                     {
-                        var roleRequest = new UserRoleTypeRequest(x);
+                        var roleRequest = new UserRoleTypeRequest(role);
                         await mediator.Publish(new GetUserRoleTypeEvent(roleRequest), cancellationToken);
                         if(roleRequest.UserRole != null)
                         {
-                            m.AddRole(UserRoleMapping.Create(m, roleRequest.UserRole));
+                            user.AddRole(UserRoleMapping.Create(user, roleRequest.UserRole));
                         }
 
                     }
                 }
-                m.AddDomainEvent(new UserCreatedEvent(m));
+                user.AddDomainEvent(new UserCreatedEvent(user));
                 
-                await repository.Add(m);
+                await repository.Add(user);
                 await ResultExtensions.For(Result.GetResult, unitOfWork);
 
-                return m.Id;
+                return user.Id;
             }
         }
 

@@ -29,11 +29,11 @@ namespace LANBERO.Application.Web.UseCases.Users.Create
             {
                 var organisation = await unitOfWork.GetRepository<UserOrganisation>().SingleAsync(x => x.Id == request.OrgId);
                 Guard.Against.Null(organisation);
-                var m = UserImportFile.Create(request.FileLocation);
-                m.SetOrganisation(organisation);
-                m.AddDomainEvent(new UserFileImportCreatedEvent(m));
+                var importFile = UserImportFile.Create(request.FileLocation);
+                importFile.SetOrganisation(organisation);
+                importFile.AddDomainEvent(new UserFileImportCreatedEvent(importFile));
 
-                await repository.Add(m);
+                await repository.Add(importFile);
                 await ResultExtensions.For(Result.GetResult, unitOfWork);
             }
         }

@@ -24,12 +24,10 @@ public class GetUserByIdQuery : OrganisationRequest, IRequest<UserDTO> {
         protected override async Task<UserDTO> HandleRequest(GetUserByIdQuery request, CancellationToken cancellationToken)
         {
             // OrgId is forced non-null here; a request without it throws before the query runs.
-            var result = await repository.SingleAsync(new UserWithUserAccountSpecification(request.UserId, request.OrgId!.Value));
+            var user = await repository.SingleAsync(new UserWithUserAccountSpecification(request.UserId, request.OrgId!.Value));
 
             // When no user matches, the null result is passed to the mapper.
-            var data = mapper.Map<UserDTO>(result);
-
-            return data;
+            return mapper.Map<UserDTO>(user);
         }
     }
 }

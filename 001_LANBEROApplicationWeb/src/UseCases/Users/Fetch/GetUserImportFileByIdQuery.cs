@@ -22,11 +22,11 @@ namespace LANBERO.Application.Web.UseCases.Users.Fetch
 
             protected override async Task<UserImportFile> HandleRequest(GetUserImportFileByIdQuery request, CancellationToken cancellationToken)
             {
-                var errorFile = await repository.SingleAsync(new UserImportFileSpecification(request.Id));
+                var importFile = await repository.SingleAsync(new UserImportFileSpecification(request.Id));
 
-                Guard.Against.Null(errorFile);
+                Guard.Against.Null(importFile);
 
-                return errorFile;
+                return importFile;
             }
 
         }

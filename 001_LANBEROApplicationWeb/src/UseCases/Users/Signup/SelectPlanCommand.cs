@@ -97,7 +97,7 @@ public class SelectPlanCommand : IRequest<Guid>
                 subscription.SetBillingCycle(billingCycle);
                 // The price follows the cycle: the monthly price for Monthly, otherwise the yearly
                 // price.
-                subscription.CurrentPlanHistory.SetModey(billingCycle == BillingCycle.Monthly? subscription.Plan.MonthlyPrice : subscription.Plan.YearlyPrice);
+                subscription.CurrentPlanHistory.SetMoney(billingCycle == BillingCycle.Monthly? subscription.Plan.MonthlyPrice : subscription.Plan.YearlyPrice);
 
                 unitOfWork.GetRepository<PlanHistory>().Update(subscription.CurrentPlanHistory);
 
@@ -112,18 +112,18 @@ public class SelectPlanCommand : IRequest<Guid>
                 unitOfWork.GetRepository<PlanHistory>().Update(subscription.CurrentPlanHistory);
             }
 
-            var plan = new PlanHistory(DateTimeOffset.UtcNow, subscription, subscription.Plan, subscription.Plan.MonthlyPrice, billingCycle);
+            var planHistory = new PlanHistory(DateTimeOffset.UtcNow, subscription, subscription.Plan, subscription.Plan.MonthlyPrice, billingCycle);
             // Renewal falls on the subscription's start day of the month, for example the 15th for
             // a start on the 15th.
-            plan.SetRenewalDay( subscription.StartDate.Day );
+            planHistory.SetRenewalDay( subscription.StartDate.Day );
             // Overwrites the monthly price passed to the constructor with the price that matches
             // the cycle.
-            plan.SetModey( billingCycle == BillingCycle.Monthly ? subscription.Plan.MonthlyPrice : subscription.Plan.YearlyPrice);
+            planHistory.SetMoney( billingCycle == BillingCycle.Monthly ? subscription.Plan.MonthlyPrice : subscription.Plan.YearlyPrice);
             
             subscription.SetBillingCycle(billingCycle);
-            subscription.SetActivePlanHistory(plan);
+            subscription.SetActivePlanHistory(planHistory);
 
-            await unitOfWork.GetRepository<PlanHistory>().Add(plan);
+            await unitOfWork.GetRepository<PlanHistory>().Add(planHistory);
         }
     }
 }

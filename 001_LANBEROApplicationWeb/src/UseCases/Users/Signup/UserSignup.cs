@@ -45,8 +45,8 @@ public class UserSignup : IRequest<Guid>
                 var organisation = new UserOrganisation(GetOrganisationName(request), []);
 
                 // Using Value assumes the email was accepted; this code does not check the result.
-                var dod = EmailAddress.Create(request.Email);
-                var user = new User(request.FirstName, request.LastName, dod.Value, organisation);
+                var email = EmailAddress.Create(request.Email);
+                var user = new User(request.FirstName, request.LastName, email.Value, organisation);
                 organisation.SetAdminUser(user);
 
                 var hashedPassword = PasswordUtility.BCryptHashPassword(request.Password);
