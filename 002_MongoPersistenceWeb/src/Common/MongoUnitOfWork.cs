@@ -31,8 +31,7 @@ namespace Mongo.Persistence.Web.Common
         /// </summary>
         public async Task<IClientSessionHandle> BeginTransactionAsync()
         {
-            var session = await mongoClient.StartSessionAsync();
-            return session;
+            return await mongoClient.StartSessionAsync();
         }
 
         /// <summary>

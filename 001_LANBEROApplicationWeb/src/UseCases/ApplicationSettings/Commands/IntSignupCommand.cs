@@ -38,7 +38,7 @@ public class IntSignupCommand : IRequest<UserToken>
             
             var now = DateTime.UtcNow;
             int secondsExpiry = 360;
-            var res = UserToken.Create(JwtTokenUtility.GenerateToken(new TokenGenerateContext
+            return UserToken.Create(JwtTokenUtility.GenerateToken(new TokenGenerateContext
             {
                 Config = jwtConfig,
                 Expiry = now.AddSeconds(secondsExpiry),
@@ -47,7 +47,6 @@ public class IntSignupCommand : IRequest<UserToken>
                 ExpirySeconds = secondsExpiry,
                 ClaimsSource = new[] { ("view", settings.SignUpView ?? "") }
             }), secondsExpiry);
-            return res;
 
         }
     }

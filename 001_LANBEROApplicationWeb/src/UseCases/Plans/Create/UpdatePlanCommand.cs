@@ -60,8 +60,8 @@ namespace LANBERO.Application.Web.UseCases.Plans.Create
             RuleFor(x => x.PlanDTO.YearlyCurrency).NotEmpty().MaximumLength(3);
             // Zero keeps a plan free; turning the default plan's monthly price above zero removes
             // it from the default-plan query.
-            RuleFor(x => x.PlanDTO.MonthlyPrice).GreaterThanOrEqualTo(0); ;
-            RuleFor(x => x.PlanDTO.YearlyPrice).GreaterThanOrEqualTo(0); ;
+            RuleFor(x => x.PlanDTO.MonthlyPrice).GreaterThanOrEqualTo(0);
+            RuleFor(x => x.PlanDTO.YearlyPrice).GreaterThanOrEqualTo(0);
         }
     }
 }

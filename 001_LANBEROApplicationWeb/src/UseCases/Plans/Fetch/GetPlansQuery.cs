@@ -21,12 +21,10 @@ namespace LANBERO.Application.Web.UseCases.Plans.Fetch
                 // An empty specification matches every plan, public and private alike, including
                 // the default plan.
                 var specification = GenericSpecification<Plan>.Build().AddIncludes("PlanFeatures.FeatureType");
-                var result = await repository
+                return await repository
                     .GetQuery(specification)
                     .ProjectTo<PlanDTO>(mapper.ConfigurationProvider)
                     .PaginatedListAsync(request.PageNumber, request.PageSize);
-
-                return result;
             }
         }
 

@@ -34,10 +34,8 @@ namespace LANBERO.Application.Web.UseCases.Subscriptions.Fetch
 				);
 				specification.AddIncludes(nameof(Invoice.PlanHistory)).SetNoTracking().AddOrderByDesc(x => x.CreatedOn);
 
-				var response = await repository.GetQuery(specification).ProjectTo<InvoiceResponse>(mapper.ConfigurationProvider)
+				return await repository.GetQuery(specification).ProjectTo<InvoiceResponse>(mapper.ConfigurationProvider)
 				   .PaginatedListAsync(1, 24);
-
-				return response;
 			}
 		}
 	}

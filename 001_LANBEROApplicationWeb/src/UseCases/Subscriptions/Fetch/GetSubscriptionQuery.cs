@@ -26,8 +26,7 @@ namespace LANBERO.Application.Web.UseCases.Subscriptions.Fetch
 			{
 				var entity = await repository.SingleAsync(new SubscriptionSpecification(request.Id));
 				Guard.Against.Null(entity);
-				var result = mapper.Map<SubscriptionDTO>(entity);
-				return result;
+				return mapper.Map<SubscriptionDTO>(entity);
 			}
 		}
 	}

@@ -21,8 +21,7 @@ namespace LANBERO.Application.Web.UseCases.Tenants.Queries
 			{
 				var tenant = await repository.SingleAsync(new GetTenantSpecification(request.TenantId));
 
-				var result = mapper.Map<TenantDTO>(tenant);
-				return result;
+				return mapper.Map<TenantDTO>(tenant);
 			}
 		}
 	}

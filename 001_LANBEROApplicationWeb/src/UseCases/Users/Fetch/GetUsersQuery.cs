@@ -34,8 +34,7 @@ namespace LANBERO.Application.Web.UseCases.Users.Fetch
 
             public async Task<PaginatedList<UserDTO>> Handle(GetUsersQuery request, CancellationToken cancellationToken)
             {
-                var x = repository.GetQuery(new UserSpecification(x => x.Organisation.Id == request.OrganisationId, request.Filter)).ProjectTo<UserDTO>(mapper.ConfigurationProvider).PaginatedListAsync(request.PageNumber, request.PageSize);
-                return await x;
+                return await repository.GetQuery(new UserSpecification(x => x.Organisation.Id == request.OrganisationId, request.Filter)).ProjectTo<UserDTO>(mapper.ConfigurationProvider).PaginatedListAsync(request.PageNumber, request.PageSize);
             }
         }
     }
